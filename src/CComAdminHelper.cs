@@ -1,0 +1,8 @@
+using COMAdmin;
+
+namespace K3CloudAssistant.Common
+{
+    public class CComAdminHelper
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace K3CloudAssistant.Common
+{
+    public class JAVAVMResDetector : AbstractResDetector
+    {
+    }
+}

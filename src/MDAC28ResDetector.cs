@@ -1,0 +1,6 @@
+namespace K3CloudAssistant.Common
+{
+    public class MDAC28ResDetector : AbstractResDetector
+    {
+    }
+}
