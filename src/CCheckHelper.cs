@@ -31,16 +31,16 @@ namespace K3CloudAssistant.Common
                 string sReqPath = WindowsHelper.GetWindowsBits() == WindowsHelper.WindowsBits.OS64Bits
                       ? @"SOFTWARE\Wow6432Node\KINGDEE\"
                       : @"SOFTWARE\KINGDEE\";
-                bool bPrePAth = !(RegistryHelper.GetLocalRegistryValue(RegistryKey.LocalMachine,
+                bool bPrePAth = !(RegistryHelper.GetLocalRegistryValue(Registry.LocalMachine,
                            sReqPath + "KDPRODUCT", "Path").ToString()).Equals("");
-                bool bClientPath = !RegistryHelper.GetLocalRegistryValue(RegistryKey.LocalMachine,
+                bool bClientPath = !RegistryHelper.GetLocalRegistryValue(Registry.LocalMachine,
                   sReqPath + "KDCLIENT", "Path").ToString().Equals("");
-                bool bSerPath = !RegistryHelper.GetLocalRegistryValue(RegistryKey.LocalMachine,
+                bool bSerPath = !RegistryHelper.GetLocalRegistryValue(Registry.LocalMachine,
                     sReqPath + "KDSERVER", "Path").ToString().Equals("");
-                bool bMWPath = !RegistryHelper.GetLocalRegistryValue(RegistryKey.LocalMachine,
+                bool bMWPath = !RegistryHelper.GetLocalRegistryValue(Registry.LocalMachine,
                     sReqPath + "KDMIDDLEWARE", "Path").ToString().Equals("");
 
-                string sPkdacPath = RegistryHelper.GetLocalRegistryValue(RegistryKey.LocalMachine,
+                string sPkdacPath = RegistryHelper.GetLocalRegistryValue(Registry.LocalMachine,
                    sReqPath + "KDPRODUCT", "Path").ToString();
                 bool bSqlPath = false;
                 // The DBServer role is detected by KDSYSTEM\PKDAc.dll under the product path. The
@@ -119,7 +119,7 @@ namespace K3CloudAssistant.Common
                         break;
                 }
 
-                string sK3Path = RegistryHelper.GetLocalRegistryValue(RegistryKey.LocalMachine,
+                string sK3Path = RegistryHelper.GetLocalRegistryValue(Registry.LocalMachine,
                     sReqPath + "KDPRODUCT", "Path").ToString() + sMainName + ".exe";
                 return sK3Path;
             }
@@ -139,7 +139,7 @@ namespace K3CloudAssistant.Common
                       : @"SOFTWARE\KINGDEE\";
 
 
-                string sK3Path = RegistryHelper.GetLocalRegistryValue(RegistryKey.LocalMachine,
+                string sK3Path = RegistryHelper.GetLocalRegistryValue(Registry.LocalMachine,
                  sReqPath + "KDPRODUCT", "Path").ToString();
                 return sK3Path;
             }
@@ -165,11 +165,11 @@ namespace K3CloudAssistant.Common
                       : @"SOFTWARE\KINGDEE\";
 
 
-                Boolean bSqlPath = !(RegistryHelper.GetLocalRegistryValue(RegistryKey.LocalMachine,
+                Boolean bSqlPath = !(RegistryHelper.GetLocalRegistryValue(Registry.LocalMachine,
                 sReqPath + "KDPRODUCT", "Path").ToString()).Equals("");
                 if (bSqlPath)
                 {
-                    sVersion = RegistryHelper.GetLocalRegistryValue(RegistryKey.LocalMachine,
+                    sVersion = RegistryHelper.GetLocalRegistryValue(Registry.LocalMachine,
                     sReqPath + "KDPRODUCT", "Version").ToString();
                 }
                 return bSqlPath;
@@ -192,7 +192,7 @@ namespace K3CloudAssistant.Common
                      : @"SOFTWARE\KINGDEE\";
 
 
-                Boolean bSqlPath = !(RegistryHelper.GetLocalRegistryValue(RegistryKey.LocalMachine,
+                Boolean bSqlPath = !(RegistryHelper.GetLocalRegistryValue(Registry.LocalMachine,
                 sReqPath + "KDPRODUCT", "Path").ToString()).Equals("");
                 return bSqlPath;
 
@@ -231,7 +231,7 @@ namespace K3CloudAssistant.Common
 
             // sDcOmCfg holds the server currently configured for this DCOM AppID, or the local
             // machine name if none is set. It is used to register the client back to that server.
-            string sDcOmCfg = RegistryHelper.GetLocalRegistryValue(RegistryKey.ClassesRoot,
+            string sDcOmCfg = RegistryHelper.GetLocalRegistryValue(Registry.ClassesRoot,
               "AppID\\{89D4849F-B945-425A-A991-BC7CAA9236AF}", "RemoteServerName").ToString();
             // m_K3Version must be a numeric string. Convert.ToInt32 runs outside the try block, so
             // a non-numeric value throws to the caller. The folder name is the enum member's name.
@@ -244,7 +244,7 @@ namespace K3CloudAssistant.Common
             {
                 sDcOmCfg = Environment.MachineName;
             }
-            string sK3Path = RegistryHelper.GetLocalRegistryValue(RegistryKey.LocalMachine,
+            string sK3Path = RegistryHelper.GetLocalRegistryValue(Registry.LocalMachine,
                 sReqPath + "KDPRODUCT", "Path").ToString();//Path
             try
             {

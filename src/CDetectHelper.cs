@@ -352,7 +352,7 @@ namespace K3CloudAssistant.Common
             //注册
             ContainerBuilder builder = new ContainerBuilder();
             Assembly ass = Assembly.GetExecutingAssembly();
-            builder.RegisterTypesFromAssembly(ass).As<IResDetector>();
+            builder.RegisterAssemblyTypes(ass).As<IResDetector>();
         }
 
         /// <summary>

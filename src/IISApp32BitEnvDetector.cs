@@ -1,5 +1,3 @@
-using K3CloudAssistant.Entity;
-using K3CloudAssistant.Helper;
 using System;
 using System.Collections.Generic;
 using System.DirectoryServices;

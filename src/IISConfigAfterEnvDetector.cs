@@ -1,5 +1,3 @@
-using K3CloudAssistant.Entity;
-using K3CloudAssistant.Helper;
 using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
@@ -226,7 +224,7 @@ namespace K3CloudAssistant.Common
             {
                 // A missing .NET 2.0 counts as a failure, but checking goes on, so later messages
                 // follow these two.
-                if (!SystemInfoHelper.IsDotNetFxInstalled(Entity.FrameworkVersion.Fx20, DetectorClass.Local))
+                if (!SystemInfoHelper.IsDotNetFxInstalled(FrameworkVersion.Fx20, DetectorClass.Local))
                 {
                     message.Add(".NET Framework v2.0.50727未安装。");
                     message.Add("请先安装Microsoft .NET Framework v2.0.50727再检测站点的ASP.NET的版本。");

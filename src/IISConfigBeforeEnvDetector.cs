@@ -1,5 +1,3 @@
-using K3CloudAssistant.Entity;
-using K3CloudAssistant.Helper;
 using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
@@ -313,7 +311,7 @@ namespace K3CloudAssistant.Common
             try
             {
                 // Missing .NET 2.0 marks failure, but the site scan still runs.
-                if (!SystemInfoHelper.IsDotNetFxInstalled(Entity.FrameworkVersion.Fx20, DetectorClass.Local))
+                if (!SystemInfoHelper.IsDotNetFxInstalled(FrameworkVersion.Fx20, DetectorClass.Local))
                 {
                     message.Add(".NET Framework v2.0.50727未安装。");
                     message.Add("请先安装Microsoft .NET Framework v2.0.50727再检测站点的ASP.NET的版本。");

@@ -78,7 +78,15 @@ namespace K3CloudAssistant.Common
         /// <summary>
         /// 文件或者版本中的特殊状态，比如：操作系统是64位，而需要32位
         /// </summary>
-        None = 3
+        None = 3,
+        /// <summary>
+        /// 检测未通过，可以修复
+        /// </summary>
+        Ready = 4,
+        /// <summary>
+        /// 未安装，可以安装
+        /// </summary>
+        Install = 5
     }
 
     /// <summary>
@@ -252,7 +260,26 @@ namespace K3CloudAssistant.Common
         /// <summary>
         /// 检测完成，但是未通过，可以进行修复
         /// </summary>
-        Ready = 5
+        Ready = 5,
+        /// <summary>
+        /// 检测完成，未安装，可以进行安装
+        /// </summary>
+        Install = 6
+    }
+
+    /// <summary>
+    /// 圆角矩形的圆角位置
+    /// </summary>
+    public enum RoundStyle
+    {
+        None,
+        All,
+        Left,
+        Right,
+        Top,
+        Bottom,
+        BottomLeft,
+        BottomRight
     }
 
     /// <summary>

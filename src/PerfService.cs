@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Management;
-using K3CloudAssistant.CORE;
 
 namespace K3CloudAssistant.Common
 {

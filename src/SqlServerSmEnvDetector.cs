@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Kingdee.K3CloudAssistant.Common;
 namespace K3CloudAssistant.Common
 {
     /// <summary>

@@ -9,8 +9,6 @@ using System.ServiceProcess;
 
 using Microsoft.Win32;
 using Microsoft.Win32.TaskScheduler;
-using K3CloudAssistant.Common.Util;
-using K3CloudAssistant.Common.SetPlugIn.ConfigSetting;
 using WindowsFirewallHelper;
 using Microsoft.Web.Administration;
 using Madaa.Lib.Win.Services;

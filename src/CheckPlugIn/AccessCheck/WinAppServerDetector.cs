@@ -1,7 +1,5 @@
 using K3CloudAssistant.Common;
 using K3CloudAssistant.Common.CheckPlugIn.AccessCheck;
-using K3CloudAssistant.Common.IIS_Plugin;
-using K3CloudAssistant.Common.TaskPlugIn.ComplusTask;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 using K3CloudAssistant.Common;
 using K3CloudAssistant.Common.CheckPlugIn.AccessCheck;
-using K3CloudAssistant.Common.TaskPlugIn.ComplusTask;
 using System;
 using System.Collections;
 using System.Collections.Generic;

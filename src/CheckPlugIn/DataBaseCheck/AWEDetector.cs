@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Kingdee.ToolsAssistant.Common;
 
 namespace K3CloudAssistant.Common.CheckPlugIn.DataBaseCheck
 {

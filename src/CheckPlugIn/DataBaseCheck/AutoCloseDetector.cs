@@ -1,4 +1,3 @@
-using Kingdee.ToolsAssistant.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
-using Kingdee.ToolsAssistant.Common;
 
 namespace K3CloudAssistant.Common.CheckPlugIn.DataBaseCheck
 {

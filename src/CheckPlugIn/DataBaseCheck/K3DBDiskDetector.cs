@@ -1,5 +1,3 @@
-using Kingdee.K3.Listing.App.Utility.Common;
-using K3CloudAssistant.Common.Helper;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using K3CloudAssistant.Common.Helper;
-using Kingdee.K3.Listing.App.Utility.Common;
-using HelperDll;
 
 namespace K3CloudAssistant.Common.CheckPlugIn.DataBaseCheck
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using K3CloudAssistant.Common.CheckPlugIn.CheckMethod;
 using System.DirectoryServices;
-using K3CloudAssistant.Common.CheckPlugIn.DeteMachine;
 
 namespace K3CloudAssistant.Common.CheckPlugIn.IISCheck
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using K3CloudAssistant.Common.CheckPlugIn.CheckMethod;
 using System.Management.Automation;
-using K3CloudAssistant.Common.CheckPlugIn.DeteMachine;
 
 namespace K3CloudAssistant.Common.CheckPlugIn.IISCheck
 {

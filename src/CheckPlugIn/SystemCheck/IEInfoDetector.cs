@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using K3CloudAssistant.Common.Properties;
 using Microsoft.Win32;  
 
 namespace K3CloudAssistant.Common.CheckPlugIn.SystemCheck

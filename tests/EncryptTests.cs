@@ -1,0 +1,17 @@
+using K3CloudAssistant.Common;
+using Xunit;
+
+namespace K3CloudAssistant.Common.Tests
+{
+    public class EncryptTests
+    {
+        [Fact]
+        public void EncryptWithAKeyRoundTripsAndNeedsThatKey()
+        {
+            string sCipher = EncryptHelper.EEncrypt("口令 pass", "k3key");
+            Assert.NotEqual("口令 pass", sCipher);
+            Assert.Equal("口令 pass", EncryptHelper.Decrypt(sCipher, "k3key"));
+            Assert.ThrowsAny<System.Exception>(() => EncryptHelper.Decrypt(sCipher, "other"));
+        }
+    }
+}
