@@ -45,7 +45,7 @@ namespace K3CloudAssistant.Common
             {
                 if (m_macAddress == "")
                 {
-                    m_macAddress = CCommonHelper.GetMacAddress();
+                    m_macAddress = CommonHelper.GetMacAddress();
                 }
                 return m_macAddress;
             }
