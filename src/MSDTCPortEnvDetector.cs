@@ -25,7 +25,7 @@ namespace K3CloudAssistant.Common
                 }
                 IEnumerable<int> rangeExcept = FirewallManager.Instance.Rules.ToArray().Where(r => r.IsEnable).
                     Select(rule => Convert.ToInt32(rule.LocalPorts)).ToList().
-                    Except(range);
+                    Intersect(range);
 
                 workResult.IsSuccessful = rangeExcept.Any();
                 workResult.Message.Add(workResult.IsSuccessful ? "MTDTC动态端口已开启！" : "MSDTC动态端口未开启!");
@@ -60,6 +60,8 @@ namespace K3CloudAssistant.Common
                         FirewallManager.Instance.Rules.Add(rule);
                     }
                 }
+                workResult.IsSuccessful = true;
+                workResult.WorkStatus = true;
             }
             catch (Exception ex)
             {
