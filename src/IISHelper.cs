@@ -129,7 +129,7 @@ namespace K3CloudAssistant.Common
         }
 
         /// 获取IIS父路径的限制
-        public static void GetIISRestrict()
+        public static bool GetIISRestrict()
         {
             using (var serverManager = new ServerManager())
             {
@@ -137,6 +137,7 @@ namespace K3CloudAssistant.Common
                 var aspSection = appHostConfig.GetSection("system.webServer/asp", "Default Web Site");
                 var enableParentPaths = aspSection.GetAttribute("enableParentPaths").Value;
                 bool enableParent = Convert.ToBoolean(enableParentPaths);
+                return enableParent;
             }
         }
 
