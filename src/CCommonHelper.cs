@@ -24,7 +24,7 @@ namespace K3CloudAssistant.Common
             try
             {
                 string sRoot = sFileCheckPath
-                    .Replace("%PROGRAMFILE%", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86))
+                    .Replace("%PROGRAMFILE%", Environment.GetEnvironmentVariable("ProgramFiles(x86)") ?? Environment.GetEnvironmentVariable("ProgramFiles"))
                     .Replace("%SYSTEMDIR%", Environment.SystemDirectory);
                 string sFile = Path.Combine(sRoot, sFileCheckValue);
                 wr.IsSuccessful = File.Exists(sFile);
