@@ -413,6 +413,20 @@ namespace K3CloudAssistant.Common
     }
 
     /// <summary>
+    /// 目录访问权限，可组合；Inherit表示子目录与文件继承
+    /// </summary>
+    [Flags]
+    public enum AccessPrivileges
+    {
+        Read = 1,
+        Write = 2,
+        Delete = 4,
+        Execute = 8,
+        Inherit = 16,
+        FullControl = 32,
+    }
+
+    /// <summary>
     /// 检测状态流程
     /// </summary>
     public enum enu_CheckStatus
