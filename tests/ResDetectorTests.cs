@@ -18,12 +18,18 @@ namespace K3CloudAssistant.Common.Tests
 
                 // Written under the detector's own key name: Mono's registry keeps the values of
                 // "SenseLock\" and "SenseLock" apart, Windows does not.
-                Registry.LocalMachine.CreateSubKey(detector.sRegCheckSub).SetValue("Driver", "2300000");
+                using (RegistryKey tKey = Registry.LocalMachine.CreateSubKey(detector.sRegCheckSub))
+                {
+                    tKey.SetValue("Driver", "2300000");
+                }
                 WorkResult result = detector.Check();
                 Assert.True(result.WorkStatus);
                 Assert.False(result.IsSuccessful);
 
-                Registry.LocalMachine.CreateSubKey(detector.sRegCheckSub).SetValue("Driver", "2400001");
+                using (RegistryKey tKey = Registry.LocalMachine.CreateSubKey(detector.sRegCheckSub))
+                {
+                    tKey.SetValue("Driver", "2400001");
+                }
                 Assert.True(detector.Check().IsSuccessful);
             }
             finally
