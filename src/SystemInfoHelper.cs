@@ -257,7 +257,7 @@ namespace K3CloudAssistant.Common
             }
             else
             {
-                foreach (ManagementBaseObject ace in GetDacl(path, oc, out ManagementBaseObject tDescriptor, out ManagementObject tSetting))
+                foreach (ManagementBaseObject ace in GetDacl(path, oc, out _, out _))
                 {
                     ManagementBaseObject tTrustee = (ManagementBaseObject)ace["Trustee"];
                     // AceFlags 0x8 is INHERIT_ONLY_ACE; AceType 0 allows, 1 denies.
