@@ -33,13 +33,25 @@ namespace K3CloudAssistant.Common.Tests
         }
 
         [Fact]
-        public void SaveOperInfoIsFalseWhereNoMacIsFound()
+        public void SaveOperInfoSendsTheSignedUseInfo()
         {
             using (var tService = new UsageService.UsageService(CloudServiceUrl))
             {
-                Assert.False(CWebServiceHelper.SaveOperInfo(EnumOperType.ClickSetup));
-                Assert.Empty(tService.Received);
+                Assert.True(CWebServiceHelper.SaveOperInfo(EnumOperType.FinishSetup));
+
+                var tCall = Assert.Single(tService.Received);
+                string sMac = WindowsHelper.GetMacBySendARP(WindowsHelper.GetIPAddress());
+                Assert.Equal("SaveAdvServiceUseInfo", tCall.Operation);
+                Assert.Equal(sMac, tCall.Parameters["mac"]);
+                Assert.Equal("3", tCall.Parameters["operType"]);
+                Assert.Equal(CWebServiceHelper.GetNormalLicense2("YOUR_APP_ID" + sMac + "YOUR_APP_SECRET").ToLower(), tCall.Parameters["sign"]);
             }
+        }
+
+        [Fact]
+        public void SaveOperInfoIsFalseWithNoServiceListening()
+        {
+            Assert.False(CWebServiceHelper.SaveOperInfo(EnumOperType.ClickSetup));
         }
     }
 }
