@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using Microsoft.Win32;
 using WindowsFirewallHelper;
 using Xunit;
@@ -42,6 +44,33 @@ namespace K3CloudAssistant.Common.Tests
             Assert.True(CFirewallHelper.CheckPortRuleEnable(6000));
             Assert.True(CFirewallHelper.CheckPortRuleEnable(6500));
             Assert.True(tDetector.Check(s_local).IsSuccessful);
+        }
+    
+        [Fact]
+        public void Port5159EnvDetectorNeedsAnEnabledRuleWhileTheFirewallIsOn()
+        {
+            FirewallManager.Instance.GetProfile().Enable = true;
+            FirewallManager.Instance.Rules.Clear();
+            FirewallRule tRule = FirewallManager.Instance.CreatePortRule(FirewallProfiles.Private, "5159", FirewallAction.Allow, 5159, FirewallProtocol.TCP);
+            tRule.IsEnable = false;
+            FirewallManager.Instance.Rules.Add(tRule);
+            TcpListener tListener = new TcpListener(IPAddress.Loopback, 5159);
+            tListener.Start();
+            try
+            {
+                Port5159EnvDetector tDetector = new Port5159EnvDetector();
+                WorkResult tBlocked = tDetector.Check(s_local);
+                Assert.True(tBlocked.WorkStatus);
+                Assert.False(tBlocked.IsSuccessful);
+                Assert.Contains("TCP5159端口防火墙已拦截！", tBlocked.Message);
+
+                tRule.IsEnable = true;
+                Assert.True(tDetector.Check(s_local).IsSuccessful);
+            }
+            finally
+            {
+                tListener.Stop();
+            }
         }
     }
 }
