@@ -22,9 +22,8 @@ namespace K3CloudAssistant.Common
     public class CDetectHelper
     {
         /// <summary>
-        /// Filled by InitResItem. InstallAction reads it by index in step with
-        /// ConfigVar.m_RescheckResultList, so the two lists must come from the same ResCheckAction
-        /// run.
+        /// Filled by InitResItem. InstallAction walks it with ConfigVar.m_RescheckResultList, so the
+        /// two lists must come from the same ResCheckAction run.
         /// </summary>
         private List<JToken> m_lResPlugins = new List<JToken>();
         /// <summary>
@@ -60,8 +59,6 @@ namespace K3CloudAssistant.Common
                 InitResItem();
                 ConfigVar.m_RescheckResultList.Clear();
                 LogHelper.Debug("进入到CheckAction，插件数量为：" + m_lResPlugins.Count);
-                // Result entries are added only for detectors that pass the filter below. After a
-                // skipped item, result positions stop lining up with plug-in positions.
                 foreach (JToken jPlugIns in m_lResPlugins)
                 {
                     //注入插件
@@ -169,12 +166,10 @@ namespace K3CloudAssistant.Common
                 {
                     //注入插件
                     InjectByConfig(jPlugIns.Value<string>(), "EnvDetector");
-                    // The section is registered under the EnvDetector suffix but resolved as
-                    // IResDetector, so the section must register a type for that service.
-                    IResDetector tResDetector = Container.Resolve<IResDetector>();
+                    IEnvDetector tEnvDetector = Container.Resolve<IEnvDetector>();
 
                     // 执行检查
-                    WorkResult tWorkRes = tResDetector.Check();
+                    WorkResult tWorkRes = tEnvDetector.Check(getCheckEnvDetectorClass());
                     if (tWorkRes.WorkStatus)
                     {
 
@@ -267,6 +262,7 @@ namespace K3CloudAssistant.Common
         {
             try
             {
+                int iResult = 0;
                 for (int i = 0; i < m_lResPlugins.Count; i++)
                 {
 
@@ -278,10 +274,7 @@ namespace K3CloudAssistant.Common
                     // results in the same order.
                     if ((CSetupHelpr.FindInstallExist(tResDetector.sFilePath) == true) || (tResDetector.RepairMode == EnuResRepairMode.Manual))
                     {
-                        // Index i counts all plug-ins, while the results list holds only filtered
-                        // ones. If an earlier item was skipped, this can read another item's
-                        // result or go past the end of the list.
-                        tResDetector.CheckResult = ConfigVar.m_RescheckResultList[i];
+                        tResDetector.CheckResult = ConfigVar.m_RescheckResultList[iResult++];
                         // 执行插件
                         WorkResult tWorkRes = tResDetector.Setup();
                         LogHelper.Debug("资源安装项 " + tResDetector.NameEx + (tWorkRes.IsSuccessful ? "安装成功" : "安装失败" + tWorkRes.ErrorMessage));
@@ -296,10 +289,6 @@ namespace K3CloudAssistant.Common
             }
         }
 
-        /// <summary>
-        /// The loop runs once for each env plug-in, but it reads the res plug-in list and the res
-        /// result list at the same index.
-        /// </summary>
         public void RepairAction()
         {
             try
@@ -308,12 +297,11 @@ namespace K3CloudAssistant.Common
                 {
 
                     //注入插件
-                    InjectByConfig(m_lResPlugins[i].Value<string>(), "EnvDetector");
-                    IResDetector tResDetector = Container.Resolve<IResDetector>();
+                    InjectByConfig(m_lEnvPlugins[i].Value<string>(), "EnvDetector");
+                    IEnvDetector tEnvDetector = Container.Resolve<IEnvDetector>();
 
-                    tResDetector.CheckResult = ConfigVar.m_RescheckResultList[i];
                     // 执行插件
-                    WorkResult tWorkRes = tResDetector.Setup();
+                    WorkResult tWorkRes = tEnvDetector.Repair(getCheckEnvDetectorClass());
                     Container.Dispose();
                 }
 
@@ -410,9 +398,7 @@ namespace K3CloudAssistant.Common
                     case "WEBServer":
                         tList.Add(EnvDetectorClass.WEBServer);
                         break;
-                    case "DBComponent":
-                        // In setup mode the role name is "DBComponent", but for installed roles it
-                        // is "DBServer". Both map to DBServer.
+                    case "DBServer":
                         tList.Add(EnvDetectorClass.DBServer);
                         break;
                     case "FULL":
@@ -1017,12 +1003,21 @@ namespace K3CloudAssistant.Common
 
             InjectByConfig(m_lAdvEnvItem[iIndex].Value<string>(), "");
             
-            // For env-type advanced items nothing is checked. They are always reported as Ready,
-            // and the container built above is not disposed in this branch.
             if (m_lAdvEnvItem[iIndex].Value<string>().Contains("EnvDetector"))
             {
-                hReturn.Add("FCheckResult", EnumItemState.Ready);
-                hReturn.Add("FCheckInfo", "");
+                IEnvDetector tEnvDetector = Container.Resolve<IEnvDetector>();
+                WorkResult tWorkRes = tEnvDetector.Check(getCheckEnvDetectorClass());
+                Container.Dispose();
+                if (tWorkRes.WorkStatus)
+                {
+                    hReturn.Add("FCheckResult", tWorkRes.IsSuccessful ? EnumItemState.Ready : EnumItemState.Install);
+                    hReturn.Add("FCheckInfo", tWorkRes.Message.Aggregate("", (current, msg) => current + msg + Environment.NewLine));
+                }
+                else
+                {
+                    hReturn.Add("FCheckResult", EnumItemState.Error);
+                    hReturn.Add("FCheckInfo", tWorkRes.ErrorMessage);
+                }
             }
             else
             {

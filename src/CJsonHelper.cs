@@ -23,12 +23,9 @@ namespace K3CloudAssistant.Common
         /// </summary>
         public static ResConfigModel rcm = new ResConfigModel();
 
-        /// <summary>
-        /// Appends to the static rcm and never clears ResInfoLists first, so every call adds these
-        /// seven entries again.
-        /// </summary>
         private static void initModel()
         {
+            rcm.ResInfoLists.Clear();
             // Each ResInfo pairs an OS name, bitness and role with its check keys. The keys are
             // written to the JSON in list order.
             List<String> lstKeys1 = new List<String>() { "JAVAVM", "NETFramework40", "MDAC28", "MSINSTALLER31", "Check360", "AccessDataBaseEngine", "NETFramework35" };
@@ -73,7 +70,7 @@ namespace K3CloudAssistant.Common
             // rather than null values.
             serializer.NullValueHandling = NullValueHandling.Ignore;
 
-            using (StreamWriter sw = new StreamWriter(@"E:\workspace\K3ServiceCode\Tools\K3CloudAssistant\K3CloudAssistant\JSON\ResConfig.json"))
+            using (StreamWriter sw = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + @"CONFIG\ResConfig.json"))
             using (JsonWriter writer = new JsonTextWriter(sw))
             {
                 serializer.Serialize(writer, rcm);

@@ -16,7 +16,7 @@ namespace K3CloudAssistant.Common.ResDetectPlugIn.SpecDetect
           base.setDefaultVal();
           NameEx = "hkscs2001";
           sFilePath = "hkscs2001\\hkscs2001.exe";           //检查资源地址          
-          DetectType = EnuResDetectType.SPECIAL;            //检查类型
+          DetectType = EnuResDetectType.REGVALUE;           //检查类型
           RepairMode = EnuResRepairMode.Auto;               //修复模式
           sRegCheckRoot = "HKEY_LOCAL_MACHINE";
           sRegCheckSub =
