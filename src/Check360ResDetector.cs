@@ -9,6 +9,7 @@ namespace K3CloudAssistant.Common
             this.sFilePath = @"Check360\Check360.cmd";
             DetectType = EnuResDetectType.REGVALUE;
             RepairMode = EnuResRepairMode.Manual;
+            this.sManualDesc = "360安全卫士会拦截安装，请手动退出后再继续！";
             this.sRegCheckRoot = @"HKEY_LOCAL_MACHINE";
             this.sRegCheckSub = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\360安全卫士\notexist";
             this.sRegCheckKey = null;
