@@ -126,9 +126,10 @@ namespace K3CloudAssistant.Common
                     // 执行检查
                     WorkResult tWorkRes = tEnvDetector.Check(lCheckEnvClass);
 
-                    // Repair runs only when the check reports the item as not satisfied. The
-                    // result of the check is then replaced by the result of the repair.
-                    if (!tWorkRes.IsSuccessful)
+                    // Repair runs only when the check reports the item as not satisfied and the item
+                    // is not repaired by hand. The result of the check is then replaced by the
+                    // result of the repair.
+                    if (!tWorkRes.IsSuccessful && tEnvDetector.RepairMode != EnuEnvRepairMode.Manual)
                     {
                         tWorkRes = tEnvDetector.Repair(lCheckEnvClass);
                         // Message[0] is read only when the list has at least one entry. When
