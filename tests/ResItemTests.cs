@@ -48,25 +48,25 @@ namespace K3CloudAssistant.Common.Tests
         {
             SetUp("AppServer");
             Assert.Equal(5, CDetectHelper.LoadResCheckItem());
-            int i = IndexOf("EliteIV Drivers_x64", 5, CDetectHelper.LoadResItemInfo);
+            int i = IndexOf("MDAC2.8", 5, CDetectHelper.LoadResItemInfo);
             try
             {
                 Assert.Equal(EnumItemState.Install, CDetectHelper.CheckResItem(i)["FCheckResult"]);
                 // The installer runs, but leaves the value unset: the check after setup fails.
-                string sRan = Installer(@"EliteIV v2.40.0.1\ELITEIV_DRIVERS_64\InstWiz3.exe");
+                string sRan = Installer(@"MDAC28\MDAC_TYP.EXE");
                 Hashtable hRepair = CDetectHelper.RepairResItem(i);
                 Assert.True(File.Exists(sRan));
                 Assert.Equal(EnumItemState.Install, hRepair["FRepairResult"]);
 
-                using (RegistryKey tKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\SenseLock\"))
-                    tKey.SetValue("Driver", "2400001");
+                using (RegistryKey tKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\DataAccess"))
+                    tKey.SetValue("FullInstallVer", "2.80.1022.0");
                 Hashtable hCheck = CDetectHelper.CheckResItem(i);
                 Assert.Equal(EnumItemState.Ready, hCheck["FCheckResult"]);
                 Assert.Contains("已存在该组件", (string)hCheck["FCheckInfo"]);
             }
             finally
             {
-                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\SenseLock", false);
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\DataAccess", false);
             }
         }
 
@@ -94,7 +94,8 @@ namespace K3CloudAssistant.Common.Tests
             // DBServer: MDAC28 and AccessDataBaseEngine have no installer and are skipped; SQL2KSP4,
             // Check360 (manual) and SQL2014SP2_x64 are kept.
             SetUp("DBServer");
-            Directory.CreateDirectory(ConfigVar.m_ResPath);
+            if (Directory.Exists(ConfigVar.m_ResPath))
+                Directory.Delete(ConfigVar.m_ResPath, true);
             string sRan2K = Installer(@"SQL2KSP4\setup.bat");
             string sRan2014 = Installer(@"SQL2014SP2_x64\SQLServer2014SP2-x64.exe");
             CDetectHelper tHelper = new CDetectHelper();
@@ -113,6 +114,24 @@ namespace K3CloudAssistant.Common.Tests
             string sRan = Installer(@"EliteIV v2.40.0.1\ELITEIV_DRIVERS_64\InstWiz3.exe");
             CDetectHelper.RepairInsAfterResItem();
             Assert.True(File.Exists(sRan));
+        }
+
+        [Fact]
+        public void GenJsonWritesTheFileTheReadersRead()
+        {
+            string sFile = AppDomain.CurrentDomain.BaseDirectory + "CONFIG/ResConfig.json";
+            string sJson = File.ReadAllText(sFile);
+            try
+            {
+                File.Delete(sFile);
+                CJsonHelper.GenJson();
+                CJsonHelper.GenJson();
+                Assert.True(JToken.DeepEquals(JToken.Parse(sJson), JToken.Parse(File.ReadAllText(sFile))));
+            }
+            finally
+            {
+                File.WriteAllText(sFile, sJson);
+            }
         }
 
         [Fact]
