@@ -69,6 +69,15 @@ namespace K3CloudAssistant.Common.Tests
         }
 
         [Fact]
+        public void DatabaseRoleChecksTheDatabasePort()
+        {
+            ResItemTests.SetUp("DBServer");
+            int iCount = CDetectHelper.LoadEnvCheckItem("SetUp");
+            int i = Enumerable.Range(0, iCount).First(j => (string)CDetectHelper.LoadEnvItemInfo(j)["FName"] == "端口");
+            Assert.Contains("1433", (string)CDetectHelper.CheckEnvItem(i)["FCheckInfo"]);
+        }
+
+        [Fact]
         public void EnvActionRepairsWhatFails()
         {
             SqlTcpOff();
