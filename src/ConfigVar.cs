@@ -54,6 +54,7 @@ namespace K3CloudAssistant.Common
             m_UserName = EncryptHelper.Decrypt(ljm.FUserName);
             m_Password = EncryptHelper.Decrypt(ljm.FPassword);
             m_AppServerIp = EncryptHelper.Decrypt(ljm.FAppServerIp);
+            m_NeedReg = ljm.FNeedReg;
 
             m_K3Version = EncryptHelper.Decrypt(ljm.FK3Version);
 

@@ -27,7 +27,7 @@ namespace K3CloudAssistant.Common
             {
                 if (!string.IsNullOrEmpty(val))
                 {
-                    val = Decrypt(val, "");
+                    val = Decrypt(val, "YOUR_CONFIG_KEY");
                 }
             }
 

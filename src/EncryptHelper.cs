@@ -67,7 +67,7 @@ namespace K3CloudAssistant.Common
             {
                 return "";
             }
-            return Decrypt(Text, "");
+            return Decrypt(Text, "YOUR_DES_KEY");
         }
 
         public static string Decrypt(string sText, string sKey)

@@ -136,6 +136,8 @@ namespace K3CloudAssistant.Common
                     // written next to it.
                     write2Hosts(midip, K3CloudAssistant.Common.ConfigVar.m_AppServerIp);
                 }
+                res.IsSuccessful = true;
+                res.WorkStatus = true;
             }
             catch (Exception ex)
             {

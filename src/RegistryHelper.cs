@@ -593,8 +593,7 @@ namespace K3CloudAssistant.Common
                 {
                     //客户端是本机
                     RangesSubKeyPath = RangesSubKeyPath + "\\Range" + hostnameAndIp[1];
-                    // The key is opened writable, not created, so when Range<ip> does not exist
-                    // yet SetLocalRegistryValue writes nothing.
+                    Registry.CurrentUser.CreateSubKey(RangesSubKeyPath).Close();
                     SetLocalRegistryValue(Registry.CurrentUser, RangesSubKeyPath, ":Range", hostnameAndIp[1], RegistryValueKind.String);
                     SetLocalRegistryValue(Registry.CurrentUser, RangesSubKeyPath, "http", 2, RegistryValueKind.DWord);
                 }

@@ -28,12 +28,8 @@ namespace K3CloudAssistant.Common
             if (!string.IsNullOrEmpty(text))
             {
                 var len = text.Length;
-                var num = len / flag;
-                if (len % flag <= 1)
-                {
-                    return text;
-                }
-                for (int i = 1; i <= num; i++)
+                var num = (len - 1) / flag;
+                for (int i = num; i >= 1; i--)
                 {
                     text = text.Insert(i * flag, "\n      ");
                 }

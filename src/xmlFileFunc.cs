@@ -110,13 +110,13 @@ namespace K3CloudAssistant.Common
         {
             try
             {
-                StreamWriter st = new StreamWriter(Application.StartupPath + "\\log" + System.DateTime.Today.ToShortDateString() + ".log", true, Encoding.Default);
+                StreamWriter st = new StreamWriter(Application.StartupPath + "\\log" + System.DateTime.Today.ToString("yyyy-MM-dd") + ".log", true, Encoding.Default);
                 st.WriteLine("[" + System.DateTime.Now.ToString() + "]" + text);
                 st.Close();
             }
             catch (Exception ex)
             {
-                StreamWriter st = new StreamWriter(Application.StartupPath + "\\Err" + System.DateTime.Today.ToShortDateString() + ".log", true);
+                StreamWriter st = new StreamWriter(Application.StartupPath + "\\Err" + System.DateTime.Today.ToString("yyyy-MM-dd") + ".log", true);
                 st.WriteLine("[" + System.DateTime.Now.ToString() + "]" + ex.ToString());
             }
         }
@@ -127,7 +127,7 @@ namespace K3CloudAssistant.Common
         /// <param name="text"></param>
         public static void logText(string text)
         {
-            StreamWriter st = new StreamWriter("log" + System.DateTime.Today.ToString(), true);
+            StreamWriter st = new StreamWriter("log" + System.DateTime.Today.ToString("yyyy-MM-dd"), true);
             st.WriteLine("[" + System.DateTime.Now.ToString() + "]" + text);
             st.Close();
         }

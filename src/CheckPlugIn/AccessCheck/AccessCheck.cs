@@ -739,9 +739,9 @@ namespace K3CloudAssistant.Common.CheckPlugIn.AccessCheck
                     ServiceHelper.StartService(dtcServiceInstance);
                 }
 
-                // WorkStatus is not set on success, so it keeps its default value.
                 wResult.Message.Add(ResManager.LoadKDString("MSDTC安全配置修复成功。", "013001050933", SubSystemType.Tools));
                 wResult.IsSuccessful = true;
+                wResult.WorkStatus = true;
             }
             catch (Exception ex)
             {

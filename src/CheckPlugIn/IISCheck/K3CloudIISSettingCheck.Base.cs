@@ -47,6 +47,7 @@ namespace K3CloudAssistant.Common.CheckPlugIn.IISCheck
                     value.Message.Add(string.Format(ResManager.LoadKDString("[{0}]不是本机的可信站点。", "013004050842", SubSystemType.Tools), machineName));
                     base.m_repairMode = enu_RepairMode.Auto;
                 }
+                value.IsSuccessful = isTrusted;
                 value.WorkStatus = true;
             }
             catch (Exception e)

@@ -35,6 +35,7 @@ namespace K3CloudAssistant.Common.CheckPlugIn.IISCheck
                     {
                         value.Message.Add(ResManager.LoadKDString("加密服务[KDSvrmgrService]已正常启动。", "013004050836", SubSystemType.Tools));
                         base.m_repairMode = enu_RepairMode.None;
+                        value.IsSuccessful = true;
                     }
                 }
                 else

@@ -121,6 +121,7 @@ namespace K3CloudAssistant.Common.CheckPlugIn.SystemCheck
             }
             // Reported as successful without reading the values back.
             Wr.IsSuccessful = true;
+            Wr.WorkStatus = true;
             return Wr;
         }
     }

@@ -75,7 +75,6 @@ namespace K3CloudAssistant.Common.CheckPlugIn.SystemCheck
                 //2、处理结果
                 if (exists)
                 {
-                    // WorkStatus is not set on success here, so it keeps the WorkResult default.
                     m_repairMode = enu_RepairMode.None;
                     result.IsSuccessful = true;
                     result.Message.Add(string.Format("已经安装{0}，客户端打印可正常执行。", validFilePath));
@@ -86,6 +85,7 @@ namespace K3CloudAssistant.Common.CheckPlugIn.SystemCheck
                     result.IsSuccessful = false;
                     result.Message.Add("未安装Microsoft XML6或以上版本，客户端打印不能正常执行。");
                 }
+                result.WorkStatus = true;
             }
             catch (Exception ex)
             {
