@@ -22,5 +22,15 @@ namespace K3CloudAssistant.Common.Tests
                 Assert.InRange(tBounds.Height, 49f, 50.5f);
             }
         }
+
+        [Fact]
+        public void LabelWrapBreaksEachLongLineEveryFlagCharacters()
+        {
+            var tResult = new WorkResult();
+            Assert.Equal("abcd", tResult.LabelWrap("abcd", 4));
+            Assert.Equal("abcd\n      efgh", tResult.LabelWrap("abcdefgh", 4));
+            Assert.Equal("abcd\n      efgh\n      i", tResult.LabelWrap("abcdefghi", 4));
+            Assert.Equal("ab\n      cd\n      x", tResult.LabelWrap(" abcd \r\nx", 2));
+        }
     }
 }

@@ -1,3 +1,7 @@
+using System;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using K3CloudAssistant.Common;
 using Xunit;
 
@@ -14,6 +18,33 @@ namespace K3CloudAssistant.Common.Tests
             Assert.True(CLanScanHelper.IsInnerIp("127.0.0.1"));
             Assert.False(CLanScanHelper.IsInnerIp("172.32.0.1"));
             Assert.False(CLanScanHelper.IsInnerIp("8.8.8.8"));
+        }
+
+        [Fact]
+        public void GetLocalNetInfoListsThePrivateAddressesOfTheWiredAndWirelessAdapters()
+        {
+            var lExpected = NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.OperationalStatus == OperationalStatus.Up && (n.NetworkInterfaceType == NetworkInterfaceType.Ethernet || n.NetworkInterfaceType == NetworkInterfaceType.Wireless80211))
+                .SelectMany(n => n.GetIPProperties().UnicastAddresses)
+                .Where(a => a.Address.AddressFamily == AddressFamily.InterNetwork && CLanScanHelper.IsInnerIp(a.Address.ToString()))
+                .Select(a => a.Address.ToString()).OrderBy(s => s).ToList();
+            var lInfo = CLanScanHelper.GetLocalNetInfo();
+            Assert.Equal(lExpected, lInfo.Select(h => (string)h["FIPaddress"]).OrderBy(s => s).ToList());
+            Assert.All(lInfo, h => Assert.NotEqual("", h["FIPv4mask"]));
+        }
+
+        [Fact]
+        public void IsLocalhostAndParseMachineNameKnowThisMachine()
+        {
+            Assert.True(CommonHelper.IsLocalhost(""));
+            Assert.True(CommonHelper.IsLocalhost("(LOCAL)"));
+            Assert.True(CommonHelper.IsLocalhost(" " + Environment.MachineName.ToLower()));
+            Assert.True(CommonHelper.IsLocalhost("127.0.0.5"));
+            Assert.False(CommonHelper.IsLocalhost("203.0.113.7"));
+            Assert.False(CommonHelper.IsLocalhost("no-such-host.invalid"));
+            Assert.Equal(Environment.MachineName, CommonHelper.ParseMachineName("."));
+            Assert.Equal("", CommonHelper.ParseMachineName(null));
+            Assert.Equal("srv01", CommonHelper.ParseMachineName("srv01"));
         }
     }
 }
