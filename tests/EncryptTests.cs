@@ -24,6 +24,15 @@ namespace K3CloudAssistant.Common.Tests
         }
 
         [Fact]
+        public void DataHelperEncryptRoundTripsWithItsPassword()
+        {
+            string sCipher = DataHelper.Encrypt("口令 pass", "cfgkey");
+            Assert.NotEqual("口令 pass", sCipher);
+            Assert.Equal("口令 pass", DataHelper.Decrypt(sCipher, "cfgkey"));
+            Assert.ThrowsAny<System.Exception>(() => DataHelper.Decrypt(sCipher, "other"));
+        }
+
+        [Fact]
         public void MD5EncryptGivesTheUpperCaseHexDigest()
         {
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", EncryptHelper.MD5Encrypt("abc"));

@@ -34,6 +34,44 @@ namespace K3CloudAssistant.Common.Tests
         }
 
         [Fact]
+        public void WriteNetInfoJsonThenLoadNetInfoJsonRoundTrips()
+        {
+            System.IO.Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "CONFIG");
+            CJsonHelper.WriteNetInfoJson(new LanInfosModel(new System.Collections.Generic.List<LanInfoDetailModel>
+            {
+                new LanInfoDetailModel("192.168.1.10", "K3APP01"),
+                new LanInfoDetailModel("192.168.1.11", "K3DB01")
+            }));
+            LanInfosModel tInfos = CJsonHelper.LoadNetInfoJson();
+            Assert.Equal(new[] { "192.168.1.10", "192.168.1.11" }, tInfos.FLanInfos.Select(i => i.FIPAddress));
+            Assert.Equal(new[] { "K3APP01", "K3DB01" }, tInfos.FLanInfos.Select(i => i.FComputerName));
+        }
+
+        [Fact]
+        public void CheckPortUseSeesAListenerTheTestOpensAndNotAClosedPort()
+        {
+            var tProbe = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            tProbe.Start();
+            int iClosed = ((System.Net.IPEndPoint)tProbe.LocalEndpoint).Port;
+            tProbe.Stop();
+            Assert.False(PerfService.CheckPortUse(iClosed));
+            Assert.False(PerfService.CheckPortUseByTelnet(iClosed));
+
+            var tListener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            tListener.Start();
+            try
+            {
+                int iOpen = ((System.Net.IPEndPoint)tListener.LocalEndpoint).Port;
+                Assert.True(PerfService.CheckPortUse(iOpen));
+                Assert.True(PerfService.CheckPortUseByTelnet(iOpen));
+            }
+            finally
+            {
+                tListener.Stop();
+            }
+        }
+
+        [Fact]
         public void IsLocalhostAndParseMachineNameKnowThisMachine()
         {
             Assert.True(CommonHelper.IsLocalhost(""));
