@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using K3CloudAssistant.Common;
+using K3CloudAssistant.Common.CheckPlugIn.IISCheck;
 using K3CloudAssistant.Common.CheckPlugIn.SystemCheck;
 using Microsoft.Win32;
 using Xunit;
@@ -81,6 +82,23 @@ namespace K3CloudAssistant.Common.Tests
             Assert.Equal("127.0.0.1", tRange.GetValue(":Range"));
             Assert.Equal(2, tRange.GetValue("http"));
             Assert.True(tDetector.Check(lRoles, "信任站点").IsSuccessful);
+        }
+
+        [Fact]
+        public void TrustDomainDetectorFailsThenRepairsThenPassesForAHostName()
+        {
+            string sDomains = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains";
+            Registry.CurrentUser.CreateSubKey(sDomains).DeleteSubKeyTree("k3web.test", false);
+            ConfigInfo.MachineName = "k3web.test";
+            var tDetector = new TrustDomainDetector();
+            var lRoles = new List<DetectorClass> { DetectorClass.Local };
+
+            WorkResult tCheck = tDetector.Check(lRoles, "可信站点");
+            Assert.True(tCheck.WorkStatus);
+            Assert.False(tCheck.IsSuccessful);
+            Assert.True(tDetector.Repair("可信站点").WorkStatus);
+            tCheck = tDetector.Check(lRoles, "可信站点");
+            Assert.True(tCheck.WorkStatus && tCheck.IsSuccessful);
         }
     }
 }
