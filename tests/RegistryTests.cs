@@ -30,7 +30,8 @@ namespace K3CloudAssistant.Common.Tests
         [Fact]
         public void CompRegistryValueReportsMatchMismatchAndMissingKey()
         {
-            Registry.LocalMachine.CreateSubKey(sKey).SetValue("Level", "3");
+            using (RegistryKey tKey = Registry.LocalMachine.CreateSubKey(sKey))
+                tKey.SetValue("Level", "3");
             WorkResult tMatch = RegistryHelper.CompRegistryValue("组件", Registry.LocalMachine, sKey, "Level", "3");
             WorkResult tMismatch = RegistryHelper.CompRegistryValue("组件", Registry.LocalMachine, sKey, "Level", "4");
             WorkResult tMissing = RegistryHelper.CompRegistryValue("组件", Registry.LocalMachine, sKey + @"\None", "Level", "3");
