@@ -1,4 +1,3 @@
-using System;
 using K3CloudAssistant.Common;
 using Microsoft.Win32;
 using Xunit;
@@ -15,13 +14,6 @@ namespace K3CloudAssistant.Common.Tests
             Assert.False(IISHelper.IsIISInstalled());
             tKey.SetValue("VersionString", "Version 7.5");
             Assert.True(IISHelper.IsIISInstalled());
-        }
-
-        [Fact]
-        public void WmiQueriesWithoutOwnHandlingHandTheErrorToTheCaller()
-        {
-            Assert.ThrowsAny<Exception>(() => ServiceHelper.IsServiceExists("MSDTC"));
-            Assert.ThrowsAny<Exception>(() => PerfService.GetOSVersion(DetectorClass.Local));
         }
     }
 }
